@@ -7,7 +7,6 @@ using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.AccessControl;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Events;
 using System.Globalization;
 using System.Resources;
 using System.Security.Permissions;

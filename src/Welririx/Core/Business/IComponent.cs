@@ -1,0 +1,8 @@
+namespace Welririx.Core.Business
+{
+    /// <summary>A business component: one record of a table, found by its primary key.</summary>
+    public interface IComponent
+    {
+        object PrimaryKey { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using Welririx.Core.ConfigurationNew.Derived.Welririx8;
+
+namespace Welririx.Core.ConfigurationNew
+{
+    /// <summary>Hands out the named configurations of Welririx8.config.</summary>
+    public class ConfigContext
+    {
+        private readonly Welririx8ConfigElement m_Root;
+
+        public ConfigContext(Welririx8ConfigElement root)
+        {
+            m_Root = root;
+        }
+
+        public object GetConfig(string name)
+        {
+            switch (name)
+            {
+                default:
+                    throw new ArgumentException("Unknown configuration " + name);
+            }
+        }
+    }
+}
