@@ -3,6 +3,7 @@
 set -u
 top=$(cd "$(dirname "$0")" && pwd)
 cd "$top"
+export SITE_URL="http://127.0.0.1:${PORT:-8080}/"
 dotnet build tests/Tests.csproj -nologo -v q || exit 1
 ./start.sh || { ./start.sh stop; exit 1; }
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48*/xunit.console.exe | head -n 1)
