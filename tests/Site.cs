@@ -40,6 +40,35 @@ namespace Tests
             return resp.Content.ReadAsStringAsync().Result;
         }
 
+        private string m_ViewState;
+
+        /// <summary>Posts the request XML to CBlock.aspx as the client does (after a first GET) and gives the answer.</summary>
+        public string CBlock(string requestXml, string query = "")
+        {
+            if (m_ViewState == null)
+                m_ViewState = Regex.Match(Get("CBlock.aspx"), "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+            return Post("CBlock.aspx" + query, new Dictionary<string, string> { { "__VIEWSTATE", m_ViewState }, { "m_RequestData", requestXml } });
+        }
+
+        public static string Event(string moniker, string fn, string data = "", string applet = "", string prms = "")
+        {
+            return string.Format("<REQUEST><DATA>{0}</DATA><EVENT applet='{1}' moniker='{2}' fn='{3}' src='ctl' vid='v1' page='x.aspx'>{4}</EVENT></REQUEST>",
+                data, applet, moniker, fn, prms);
+        }
+
+        public string Login(string user, string password)
+        {
+            return CBlock(Event("Welririx.Login.LoginApplet", "AttemptLogin",
+                "<ITEM name='UserNameField'>" + user + "</ITEM><ITEM name='PasswordField'>" + password + "</ITEM>"));
+        }
+
+        /// <summary>Adds (or replaces) a user with the given password, as add-user.sh does.</summary>
+        public static void AddUser(string user, string password, string windowsName = null)
+        {
+            Db.Execute("INSERT OR REPLACE INTO Users (UserName, PasswordHash, WindowsName) VALUES (@p0, @p1, @p2)",
+                user, Welririx.Core.AccessControl.AccessUser.HashPassword(user, password), windowsName);
+        }
+
         public static string LogText()
         {
             var file = Path.Combine(WebRoot, "App_Data/Logs/Welririx8.log");

@@ -11,7 +11,8 @@ CREATE TABLE UserSessions (
     SessionId TEXT NOT NULL,
     WindowsName TEXT,
     LoginTime TEXT NOT NULL,
-    LogoutTime TEXT
+    LogoutTime TEXT,
+    LastActivity TEXT
 );
 CREATE TABLE UserAccess (
     UserName TEXT NOT NULL,
@@ -23,4 +24,8 @@ CREATE TABLE SessionValues (
     Name TEXT NOT NULL,
     Value TEXT,
     PRIMARY KEY (SessionId, Name)
+);
+CREATE TABLE AccessItems (
+    AccessId INTEGER PRIMARY KEY,
+    Description TEXT NOT NULL
 );

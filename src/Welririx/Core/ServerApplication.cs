@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
+using Welririx.Core.AccessControl;
+using Welririx.Core.Business;
+using Welririx.Core.Configuration;
 using Welririx.Core.ConfigurationNew;
+using Welririx.Core.ConfigurationNew.Derived.Monikers;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 using Welririx.Core.Data;
 
@@ -24,6 +28,8 @@ namespace Welririx.Core
         public static bool IsInitialized { get; private set; }
         public static Welririx8Config SysConfig { get; private set; }
         public static ConfigContext ConfigContext { get; private set; }
+        public static MonikersConfig MonkConfig { get; private set; }
+        public static StringResources Strings { get; private set; }
         public static bool IsPagePathDeep { get { return SysConfig.Config.System.PagePathDeep; } }
 
         public static Result Initialize(string webPath)
@@ -39,6 +45,8 @@ namespace Welririx.Core
 
                 SysConfig = new Welririx8Config(root);
                 ConfigContext = new ConfigContext(root);
+                MonkConfig = root.Monikers ?? new MonikersConfig();
+                Strings = new StringResources(webPath);
                 s_LogLevel = root.System.LogLevel;
                 s_LogFile = System.IO.Path.Combine(webPath, root.System.LogFile);
 
@@ -64,6 +72,21 @@ namespace Welririx.Core
             if (name == null || !s_Providers.TryGetValue(name, out provider))
                 return new Result(ApplicationError.CONFIG_LOAD_ERROR, ResultSeverity.Error, "Unknown data provider " + name);
             return Result.Success;
+        }
+
+        public static Result NewUserComponent(CDBProvider provider, ref IAccessUser user)
+        {
+            user = new AccessUser(provider);
+            return Result.Success;
+        }
+
+        /// <summary>A component of the moniker (from the moniker table) for the user's provider.</summary>
+        public static IComponent NewComponent(string moniker, IAccessUser user)
+        {
+            MonikerElement config = MonkConfig.Find(moniker);
+            if (config == null)
+                throw new ArgumentException("Unknown component moniker " + moniker);
+            return new Component(config, user);
         }
 
         public static bool IsLogging(ResultSeverity severity)

@@ -4,5 +4,9 @@ namespace Welririx.Core.Business
     public interface IComponent
     {
         object PrimaryKey { get; set; }
+        bool IsNullRec { get; }
+        Result LoadByKey();
+        Result LoadWithPartialID(string id);
+        object GetProperty(string name);
     }
 }

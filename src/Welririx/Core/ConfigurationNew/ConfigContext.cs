@@ -1,4 +1,5 @@
 using System;
+using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 
 namespace Welririx.Core.ConfigurationNew
@@ -17,6 +18,8 @@ namespace Welririx.Core.ConfigurationNew
         {
             switch (name)
             {
+                case "AUTOCOMPLETE":
+                    return new AutoCompleteConfig(m_Root.AutoComplete);
                 default:
                     throw new ArgumentException("Unknown configuration " + name);
             }

@@ -23,6 +23,7 @@ using Welririx.Core.Security;
 using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
 using Welririx.Core.ConfigurationNew.Derived.Monikers;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
+using Converter = Welririx.Core.Converter;
 
 namespace Welririx.UI.Web.Controls
 {

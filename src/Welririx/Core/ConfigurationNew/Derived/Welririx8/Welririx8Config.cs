@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
+using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
+using Welririx.Core.ConfigurationNew.Derived.Monikers;
 
 namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
 {
@@ -45,6 +47,8 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         [XmlElement("CultureInfo")] public CultureInfoElement CultureInfo = new CultureInfoElement();
         [XmlElement("RuntimeFlags")] public RuntimeFlagsElement RuntimeFlags = new RuntimeFlagsElement();
         [XmlElement("Providers")] public ProvidersConfigElement Providers;
+        [XmlElement("Monikers")] public MonikersConfig Monikers;
+        [XmlElement("AutoComplete")] public AutoCompleteConfigElement AutoComplete = new AutoCompleteConfigElement();
     }
 
     public class SystemElement

@@ -1,0 +1,7 @@
+namespace Welririx.Core.License.Audit
+{
+    public enum AuditType
+    {
+        UpdateOnUserActivity
+    }
+}

@@ -1,0 +1,15 @@
+using Welririx.Core;
+using Welririx.UI.Web.Controls;
+
+namespace Welririx.Login
+{
+    /// <summary>Asks an inactive user whether to stay signed in.</summary>
+    public class InactivityMessageApplet : VisualApplet
+    {
+        public Result InitView()
+        {
+            return AddCommand(new CmdShowMessageBox(CmdShowMessageBox.MessageBoxType.Question, "Inactivity",
+                "Your session is about to expire because of inactivity. Do you want to stay signed in?", "StayActive", 400, 150, true, Id));
+        }
+    }
+}

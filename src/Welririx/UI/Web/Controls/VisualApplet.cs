@@ -1,0 +1,204 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Web;
+using System.Xml;
+using Welririx.Core;
+using Welririx.Core.AccessControl;
+using Welririx.Core.ConfigurationNew.Derived.Monikers;
+using Welririx.Core.Prefs;
+
+namespace Welririx.UI.Web.Controls
+{
+    /// <summary>Where an applet's event comes from: the page, the applet, its data and its view.</summary>
+    public class VisualContext
+    {
+        public VisualContext(string source, IWelririxPage page, Applet parent, string appletId, string moniker,
+            string dataSet = null, string bases = null, string viewId = null)
+        {
+            Source = source;
+            Page = page;
+            Parent = parent;
+            AppletId = appletId;
+            Moniker = new Moniker(moniker);
+            DataSet = dataSet;
+            Bases = bases;
+            ViewID = viewId;
+            SourceViewID = viewId;
+        }
+
+        public string Source { get; private set; }
+        public IWelririxPage Page { get; private set; }
+        public Applet Parent { get; private set; }
+        public string AppletId { get; private set; }
+        public Moniker Moniker { get; private set; }
+        public string DataSet { get; private set; }
+        public string Bases { get; private set; }
+        public string ViewID { get; set; }
+        public string SourceViewID { get; private set; }
+    }
+
+    /// <summary>A server-side part of the client: found by its moniker (the class's full name) or its id.</summary>
+    public class Applet
+    {
+        public string Id { get; private set; }
+        public string Moniker { get { return GetType().FullName; } }
+        public IAccessUser User { get; private set; }
+        public VisualContext Context { get; private set; }
+
+        private static string SessionKey(string id)
+        {
+            return "Applet:" + id;
+        }
+
+        /// <summary>The applet kept in the session under the context's applet id, else a new one of the context's moniker.</summary>
+        public static Result CreateApplet(out Applet applet, IAccessUser user, VisualContext ctx)
+        {
+            applet = null;
+            if (!string.IsNullOrEmpty(ctx.AppletId))
+                applet = HttpContext.Current.Session[SessionKey(ctx.AppletId)] as Applet;
+            if (applet == null)
+            {
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(ctx.Moniker.MonikerName ?? "")).FirstOrDefault(t => t != null);
+                if (type == null || !typeof(Applet).IsAssignableFrom(type))
+                    return new Result(ApplicationError.APPLET_NOT_FOUND, ResultSeverity.Error, "Unknown applet " + ctx.Moniker.MonikerName);
+                applet = (Applet)Activator.CreateInstance(type);
+                applet.Id = string.IsNullOrEmpty(ctx.AppletId) ? type.Name + ":" + Guid.NewGuid().ToString("N") : ctx.AppletId;
+            }
+            applet.User = user;
+            applet.Context = ctx;
+            return Result.Success;
+        }
+
+        /// <summary>Keeps the applet in the session for the client's later events.</summary>
+        protected void Keep()
+        {
+            HttpContext.Current.Session[SessionKey(Id)] = this;
+        }
+
+        /// <summary>Drops the applet from the session.</summary>
+        public virtual Result CleanUp()
+        {
+            HttpContext.Current.Session.Remove(SessionKey(Id));
+            return Result.Success;
+        }
+    }
+
+    /// <summary>An applet that has a view: it answers the client's events with commands.</summary>
+    public class VisualApplet : Applet
+    {
+        public IWelririxPage Page { get { return Context.Page; } }
+
+        public Result AddCommand(Command cmd)
+        {
+            return Page.AddCommand(cmd);
+        }
+
+        /// <summary>The value of the client's DATA item of that name, or null.</summary>
+        public string GetDataValue(string name)
+        {
+            if (string.IsNullOrEmpty(Context.DataSet))
+                return null;
+            var doc = new XmlDocument { XmlResolver = null };
+            doc.LoadXml(Context.DataSet);
+            var node = doc.SelectSingleNode(string.Format("//ITEM[@name='{0}']", name));
+            return node == null ? null : node.InnerText;
+        }
+
+        public virtual Result FinishProcessingEvent()
+        {
+            Keep();
+            return Result.Success;
+        }
+
+        public static Result CallEventProc(string appletId, string moniker, string function, string dataSet, string bases,
+            IWelririxPage page, string viewId, params object[] args)
+        {
+            VisualApplet applet;
+            var ctx = new VisualContext(null, page, null, appletId, moniker, dataSet, bases, viewId);
+            Result res = CallEventProc(ctx, function, null, out applet, args);
+            if (res.IsSuccess && applet != null)
+                res += applet.FinishProcessingEvent();
+            return res;
+        }
+
+        /// <summary>Calls the applet's public method named by the event with the given arguments; gives its Result.</summary>
+        public static Result CallEventProc(VisualContext ctx, string function, object sender, out VisualApplet applet, params object[] args)
+        {
+            Applet a;
+            applet = null;
+            args = args ?? new object[0];
+            Result res = CreateApplet(out a, ctx.Page.CurrentUser, ctx);
+            if (res.HasFailed)
+                return res;
+            applet = a as VisualApplet;
+            MethodInfo method = a.GetType().GetMethods().FirstOrDefault(m => m.Name == function && m.GetParameters().Length >= args.Length);
+            if (applet == null || method == null)
+                return new Result(ApplicationError.APPLET_NOT_FOUND, ResultSeverity.Error, string.Format("Applet {0} has no event {1}", a.Moniker, function));
+
+            ParameterInfo[] pars = method.GetParameters();
+            var values = new object[pars.Length];
+            for (int i = 0; i < pars.Length; i++)
+            {
+                Type type = pars[i].ParameterType;
+                if (i >= args.Length)
+                    values[i] = pars[i].HasDefaultValue ? pars[i].DefaultValue : null;
+                else if (args[i] == null || type.IsInstanceOfType(args[i]))
+                    values[i] = args[i];
+                else
+                    values[i] = Convert.ChangeType(args[i], type);
+            }
+            try
+            {
+                return method.Invoke(a, values) as Result ?? Result.Success;
+            }
+            catch (TargetInvocationException ex)
+            {
+                var rex = ex.InnerException as ResultException;
+                return rex != null ? rex.Result : new Result(-1, ResultSeverity.Error, ex.InnerException);
+            }
+        }
+
+        public static void OpenErrorBox(Result res, IWelririxPage page)
+        {
+            OpenErrorBox(res, null, page);
+        }
+
+        public static void OpenErrorBox(Result res, string message, IWelririxPage page)
+        {
+            string text = string.IsNullOrEmpty(message) ? res.Message : message + " " + res.Message;
+            ServerApplication.LogEntry("VisualApplet.OpenErrorBox", res.Severity, res.Number, text);
+            page.AddCommand(new CmdShowErrorMessage("Error", text));
+        }
+
+        public static void OpenErrorBox(Exception ex, IWelririxPage page)
+        {
+            OpenErrorBox(ex, null, page, false);
+        }
+
+        public static void OpenErrorBox(Exception ex, string message, IWelririxPage page, bool showDetails)
+        {
+            OpenErrorBox(new Result(-1, ResultSeverity.Error, showDetails ? ex.ToString() : ex.Message), message, page);
+        }
+
+        public Result CreatePreferenceSet(XmlTextReader req, ref PreferenceSet prefs)
+        {
+            throw new NotSupportedException("Preferences: issue 5");
+        }
+
+        public void SavePreference(string page, PreferenceSet prefs)
+        {
+            throw new NotSupportedException("Preferences: issue 5");
+        }
+
+        public Result SavePreferences()
+        {
+            throw new NotSupportedException("Preferences: issue 5");
+        }
+
+        public static Result SendErrorMessage(string to, string title, string detail, string file, string comments)
+        {
+            throw new NotSupportedException("Error messages: issue 5");
+        }
+    }
+}
