@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("ServerApplication")]
     public class ApplicationTests
     {
         [Fact]
