@@ -46,7 +46,7 @@ namespace Welririx.Core
                 SysConfig = new Welririx8Config(root);
                 ConfigContext = new ConfigContext(root);
                 MonkConfig = root.Monikers ?? new MonikersConfig();
-                Strings = new StringResources(webPath);
+                Strings = new StringResources();
                 s_LogLevel = root.System.LogLevel;
                 s_LogFile = System.IO.Path.Combine(webPath, root.System.LogFile);
 

@@ -1,20 +1,22 @@
-using System;
+using System.Globalization;
+using System.Resources;
 
 namespace Welririx.Core.Configuration
 {
-    /// <summary>The application's localized strings.</summary>
+    /// <summary>The application's localized strings (Strings.resx beside this file).</summary>
     public class StringResources
     {
-        private readonly string m_WebPath;
+        public static readonly ResourceManager Resources =
+            new ResourceManager("NextGen.Welririx.Core.Configuration.Strings", typeof(StringResources).Assembly);
 
-        public StringResources(string webPath)
+        /// <summary>Sets the text to the string of that key; NoDataFound, with the text unchanged, when there is none.</summary>
+        public Result LoadLocalString(ref string text, CultureInfo culture, string key)
         {
-            m_WebPath = webPath;
-        }
-
-        public Result LoadLocalString(ref string text, object culture, string key)
-        {
-            throw new NotSupportedException("Localized strings: issue 5");
+            string value = Resources.GetString(key, culture);
+            if (value == null)
+                return Result.NoDataFound;
+            text = value;
+            return Result.Success;
         }
     }
 }
