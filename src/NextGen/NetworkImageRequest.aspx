@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Welririx.Core.UI.Web.NetworkImageRequest" %>

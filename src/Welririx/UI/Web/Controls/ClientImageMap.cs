@@ -1,0 +1,7 @@
+namespace Welririx.UI.Web.Controls
+{
+    /// <summary>The clickable areas of a generated image.</summary>
+    public class ClientImageMap
+    {
+    }
+}
