@@ -6,6 +6,8 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using Welririx.Core.Data;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>A browser session against the running site (started by start.sh).</summary>
@@ -67,6 +69,33 @@ namespace Tests
         {
             Db.Execute("INSERT OR REPLACE INTO Users (UserName, PasswordHash, WindowsName) VALUES (@p0, @p1, @p2)",
                 user, Welririx.Core.AccessControl.AccessUser.HashPassword(user, password), windowsName);
+            Db.Execute("DELETE FROM UserSessions WHERE UserName = @p0", user);
+        }
+
+        /// <summary>Runs the action against the site restarted with the settings files edited; restarts it as it was afterwards.</summary>
+        public static void WithSettings(Func<string, string> editConfig, Func<string, string> editWebConfig, Action action)
+        {
+            string config = Path.Combine(WebRoot, "Welririx8.config"), web = Path.Combine(WebRoot, "web.config");
+            string oldConfig = File.ReadAllText(config), oldWeb = File.ReadAllText(web);
+            try
+            {
+                File.WriteAllText(config, editConfig(oldConfig));
+                File.WriteAllText(web, editWebConfig(oldWeb));
+                Restart();
+                action();
+            }
+            finally
+            {
+                File.WriteAllText(config, oldConfig);
+                File.WriteAllText(web, oldWeb);
+                Restart();
+            }
+        }
+
+        private static void Restart()
+        {
+            var start = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(WebRoot, "../../start.sh")) { UseShellExecute = false });
+            start.WaitForExit();
         }
 
         public static string LogText()
