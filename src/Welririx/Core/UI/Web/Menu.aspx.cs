@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using Welririx.UI.Web.Controls;
 using Welririx.Core;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
-using FileUtils = Welririx.Core.Utility.FileUtils;
 
 
 namespace Welririx.Core.UI.Web
@@ -77,7 +76,7 @@ namespace Welririx.Core.UI.Web
             if (!string.IsNullOrWhiteSpace(theme))
             {
                 AddStyle(theme + ".css");
-                AddStyle(theme + ".js");
+                AddScript(theme + ".js");
             }
         }
 

@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.SessionState;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Events;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.AccessControl;

@@ -49,6 +49,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         [XmlElement("Providers")] public ProvidersConfigElement Providers;
         [XmlElement("Monikers")] public MonikersConfig Monikers;
         [XmlElement("AutoComplete")] public AutoCompleteConfigElement AutoComplete = new AutoCompleteConfigElement();
+        [XmlElement("AppletContainer")] public AppletContainerElement AppletContainer = new AppletContainerElement();
     }
 
     public class SystemElement
@@ -100,6 +101,18 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
     {
         [XmlAttribute("name")] public string Name;
         [XmlAttribute("package")] public string Package;
+    }
+
+    /// <summary>The applets that applet types (the tab ids of launched pages) select.</summary>
+    public class AppletContainerElement
+    {
+        [XmlElement("Applet")] public List<AppletElement> Applets = new List<AppletElement>();
+    }
+
+    public class AppletElement
+    {
+        [XmlAttribute("key")] public string Key;
+        [XmlAttribute("moniker")] public string Moniker;
     }
 
     public class ProvidersConfigElement
