@@ -29,3 +29,9 @@ CREATE TABLE AccessItems (
     AccessId INTEGER PRIMARY KEY,
     Description TEXT NOT NULL
 );
+CREATE TABLE Locations (
+    LocationId INTEGER PRIMARY KEY,
+    Name TEXT,
+    Latitude DOUBLE,
+    Longitude DOUBLE
+);

@@ -18,6 +18,7 @@ namespace Welririx.Core.Business
             m_User = user;
         }
 
+        public string Moniker { get { return m_Config.Name; } }
         public object PrimaryKey { get; set; }
         public bool IsNullRec { get { return m_Row == null; } }
 
@@ -48,6 +49,25 @@ namespace Welririx.Core.Business
             if (m_Row == null || !m_Row.Table.Columns.Contains(name))
                 throw new ArgumentException(string.Format("{0} has no field {1}", m_Config.Name, name));
             return m_Row[name];
+        }
+
+        /// <summary>The columns of the component's table.</summary>
+        public SchemaTable GetTheSchemaTable()
+        {
+            var schema = new SchemaTable();
+            foreach (DataColumn c in m_User.UsersDefaultProvider.Query(string.Format("SELECT * FROM {0} LIMIT 0", m_Config.Table)).Columns)
+                schema.Columns.Add(new SchemaColumn { CommonID = c.ColumnName, IsString = c.DataType == typeof(string) });
+            return schema;
+        }
+
+        public static bool IsNullRecValue(object value)
+        {
+            return value == null || value is DBNull;
+        }
+
+        public static bool IsEmptyValue(object value)
+        {
+            return IsNullRecValue(value) || value as string == "";
         }
 
         public override string ToString()

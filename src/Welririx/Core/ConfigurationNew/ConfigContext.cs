@@ -1,4 +1,5 @@
 using System;
+using Welririx.Core.ConfigurationNew.Derived.GIS;
 using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 
@@ -20,6 +21,8 @@ namespace Welririx.Core.ConfigurationNew
             {
                 case "AUTOCOMPLETE":
                     return new AutoCompleteConfig(m_Root.AutoComplete);
+                case "MapDrawerDatasets":
+                    return new MapDrawerDatasetsConfig(m_Root.MapDrawer);
                 default:
                     throw new ArgumentException("Unknown configuration " + name);
             }

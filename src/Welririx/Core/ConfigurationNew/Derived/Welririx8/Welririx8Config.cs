@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
+using Welririx.Core.ConfigurationNew.Derived.GIS;
 using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
 using Welririx.Core.ConfigurationNew.Derived.Monikers;
 
@@ -49,6 +50,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         [XmlElement("Providers")] public ProvidersConfigElement Providers;
         [XmlElement("Monikers")] public MonikersConfig Monikers;
         [XmlElement("AutoComplete")] public AutoCompleteConfigElement AutoComplete = new AutoCompleteConfigElement();
+        [XmlElement("MapDrawer")] public MapDrawerConfig MapDrawer = new MapDrawerConfig();
     }
 
     public class SystemElement
