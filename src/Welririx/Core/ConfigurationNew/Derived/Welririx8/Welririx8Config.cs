@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
+using Welririx.Core.ConfigurationNew.Derived.GIS;
 using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
 using Welririx.Core.ConfigurationNew.Derived.Monikers;
 
@@ -50,6 +51,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         [XmlElement("Monikers")] public MonikersConfig Monikers;
         [XmlElement("AutoComplete")] public AutoCompleteConfigElement AutoComplete = new AutoCompleteConfigElement();
         [XmlElement("AppletContainer")] public AppletContainerElement AppletContainer = new AppletContainerElement();
+        [XmlElement("MapDrawer")] public MapDrawerConfig MapDrawer = new MapDrawerConfig();
     }
 
     public class SystemElement
