@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Xml.Serialization;
+using Welririx.Core.IndexSearch;
 
 namespace Welririx.Core.ConfigurationNew.Derived.IndexSearch
 {
@@ -18,5 +20,15 @@ namespace Welririx.Core.ConfigurationNew.Derived.IndexSearch
         [XmlAttribute("serviceUrl")] public string ServiceUrl = "AutoCompleteService.asmx/Search";
         [XmlAttribute("minChars")] public int MinChars = 2;
         [XmlAttribute("maxResults")] public int MaxResults = 10;
+        [XmlAttribute("behavior")] public IndexBehavior Behavior = IndexBehavior.Lucene;
+        [XmlElement("IndexNode")] public List<IndexNodeElement> IndexNodes = new List<IndexNodeElement>();
+    }
+
+    /// <summary>An index of one component moniker's table: whether it is searched, and the columns it holds.</summary>
+    public class IndexNodeElement
+    {
+        [XmlAttribute("moniker")] public string Moniker;
+        [XmlAttribute("enabled")] public bool Enabled = true;
+        [XmlAttribute("fields")] public string Fields;
     }
 }
