@@ -29,3 +29,10 @@ CREATE TABLE AccessItems (
     AccessId INTEGER PRIMARY KEY,
     Description TEXT NOT NULL
 );
+CREATE TABLE Preferences (
+    UserName TEXT NOT NULL,
+    Moniker TEXT NOT NULL,
+    Page TEXT NOT NULL,
+    Data TEXT,
+    PRIMARY KEY (UserName, Moniker, Page)
+);

@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.Linq;
+using System.Net.Configuration;
+using System.Net.Mail;
 using System.Reflection;
 using System.Web;
 using System.Xml;
@@ -181,24 +186,56 @@ namespace Welririx.UI.Web.Controls
             OpenErrorBox(new Result(-1, ResultSeverity.Error, showDetails ? ex.ToString() : ex.Message), message, page);
         }
 
+        private readonly Dictionary<string, PreferenceSet> m_Preferences = new Dictionary<string, PreferenceSet>();
+
+        /// <summary>The preference of the client's PREF element (id, type, its text); leaves the reader on the element's end.</summary>
         public Result CreatePreferenceSet(XmlTextReader req, ref PreferenceSet prefs)
         {
-            throw new NotSupportedException("Preferences: issue 5");
+            prefs = new PreferenceSet();
+            prefs.Add(req.GetAttribute("id"), new JSONObject().Add("type", req.GetAttribute("type")).Add("value", req.IsEmptyElement ? "" : req.ReadString()));
+            return Result.Success;
         }
 
+        /// <summary>Keeps the preferences for the page, over those kept before under the same ids.</summary>
         public void SavePreference(string page, PreferenceSet prefs)
         {
-            throw new NotSupportedException("Preferences: issue 5");
+            PreferenceSet kept;
+            if (!m_Preferences.TryGetValue(page, out kept))
+                m_Preferences[page] = kept = new PreferenceSet();
+            foreach (var p in prefs)
+                kept[p.Key] = p.Value;
         }
 
+        /// <summary>Saves the kept preferences for the user: a Preferences row a page.</summary>
         public Result SavePreferences()
         {
-            throw new NotSupportedException("Preferences: issue 5");
+            foreach (var p in m_Preferences)
+                User.UsersDefaultProvider.Execute("INSERT OR REPLACE INTO Preferences (UserName, Moniker, Page, Data) VALUES (@p0, @p1, @p2, @p3)",
+                    User.UserName, Moniker, p.Key, p.Value.ToString());
+            return Result.Success;
         }
 
+        /// <summary>Mails the report file by web.config's mail settings (read here: Mono's SmtpClient takes only the sender from them); a relative pickup folder is under the web root.</summary>
         public static Result SendErrorMessage(string to, string title, string detail, string file, string comments)
         {
-            throw new NotSupportedException("Error messages: issue 5");
+            var smtp = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            using (var client = new SmtpClient())
+            using (var mail = new MailMessage())
+            {
+                if (smtp.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                {
+                    client.DeliveryMethod = smtp.DeliveryMethod;
+                    client.PickupDirectoryLocation = Path.Combine(ServerApplication.Path, smtp.SpecifiedPickupDirectory.PickupDirectoryLocation);
+                    Directory.CreateDirectory(client.PickupDirectoryLocation);
+                }
+                mail.From = new MailAddress(smtp.From);
+                mail.To.Add(to);
+                mail.Subject = title;
+                mail.Body = comments + Environment.NewLine + Environment.NewLine + detail;
+                mail.Attachments.Add(new Attachment(file));
+                client.Send(mail);
+            }
+            return Result.Success;
         }
     }
 }
