@@ -28,6 +28,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         public bool AllowAutoLogin { get { return Sys.AllowAutoLogin; } }
         public bool ClaimsAuthentication { get { return Sys.ClaimsAuthentication; } }
         public bool KeepPreferences { get { return Sys.KeepPreferences; } }
+        public string TicketKey { get { return Sys.TicketKey; } }
         public bool IsContextPublishingEnabled { get { return Sys.ContextPublishing; } }
         public string NetworkAccessDomain { get { return Sys.NetworkAccessDomain; } }
         public string NetworkAccessUser { get { return Sys.NetworkAccessUser; } }
@@ -63,6 +64,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         [XmlAttribute("allowAutoLogin")] public bool AllowAutoLogin;
         [XmlAttribute("claimsAuthentication")] public bool ClaimsAuthentication;
         [XmlAttribute("keepPreferences")] public bool KeepPreferences;
+        [XmlAttribute("ticketKey")] public string TicketKey = "";
         [XmlAttribute("contextPublishing")] public bool ContextPublishing;
         [XmlAttribute("pagePathDeep")] public bool PagePathDeep;
         [XmlAttribute("networkAccessDomain")] public string NetworkAccessDomain = "";
