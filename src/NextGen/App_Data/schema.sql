@@ -35,3 +35,10 @@ CREATE TABLE Locations (
     Latitude DOUBLE,
     Longitude DOUBLE
 );
+CREATE TABLE Preferences (
+    UserName TEXT NOT NULL,
+    Moniker TEXT NOT NULL,
+    Page TEXT NOT NULL,
+    Data TEXT,
+    PRIMARY KEY (UserName, Moniker, Page)
+);
