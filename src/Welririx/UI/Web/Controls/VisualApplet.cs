@@ -125,6 +125,21 @@ namespace Welririx.UI.Web.Controls
         /// <summary>Calls the applet's public method named by the event with the given arguments; gives its Result.</summary>
         public static Result CallEventProc(VisualContext ctx, string function, object sender, out VisualApplet applet, params object[] args)
         {
+            applet = null;
+            try
+            {
+                return InvokeEventProc(ctx, function, out applet, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                var rex = ex.InnerException as ResultException;
+                return rex != null ? rex.Result : new Result(-1, ResultSeverity.Error, ex.InnerException);
+            }
+        }
+
+        /// <summary>As CallEventProc, but what the method throws comes out wrapped in a TargetInvocationException.</summary>
+        public static Result InvokeEventProc(VisualContext ctx, string function, out VisualApplet applet, params object[] args)
+        {
             Applet a;
             applet = null;
             args = args ?? new object[0];
@@ -148,15 +163,7 @@ namespace Welririx.UI.Web.Controls
                 else
                     values[i] = Convert.ChangeType(args[i], type);
             }
-            try
-            {
-                return method.Invoke(a, values) as Result ?? Result.Success;
-            }
-            catch (TargetInvocationException ex)
-            {
-                var rex = ex.InnerException as ResultException;
-                return rex != null ? rex.Result : new Result(-1, ResultSeverity.Error, ex.InnerException);
-            }
+            return method.Invoke(a, values) as Result ?? Result.Success;
         }
 
         public static void OpenErrorBox(Result res, IWelririxPage page)
