@@ -40,6 +40,13 @@ namespace Tests
             return resp.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Posts JSON, as a script service call, and gives the answer.</summary>
+        public string PostJson(string path, string json)
+        {
+            var resp = m_Client.PostAsync(path, new StringContent(json, System.Text.Encoding.UTF8, "application/json")).Result;
+            return resp.Content.ReadAsStringAsync().Result;
+        }
+
         private string m_ViewState;
 
         /// <summary>Posts the request XML to CBlock.aspx as the client does (after a first GET) and gives the answer.</summary>
