@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
+using System.Web;
 using System.Xml;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
+using Welririx.UI.Web.Controls;
 
 namespace Welririx.Core
 {
@@ -10,11 +12,14 @@ namespace Welririx.Core
     {
         /// <summary>
         /// The value of a PARAM element, &lt;PARAM type='System.Int32'&gt;5&lt;/PARAM&gt;: a .NET type's value, or
-        /// for a component moniker the component with that key. Leaves the reader after the element.
+        /// for a component moniker the component with that key, or for
+        /// Welririx.UI.Web.Controls.GridState the grid state it holds. Leaves the reader after the element.
         /// </summary>
         public static object ParamTagToObject(XmlTextReader reader, IAccessUser user)
         {
             string typeName = reader.GetAttribute("type") ?? "System.String";
+            if (typeName == typeof(GridState).FullName)
+                return new GridState(reader.ReadInnerXml(), HttpContext.Current.Handler as CBlock);
             string text = reader.ReadElementContentAsString();
             Type type = Type.GetType(typeName);
             if (type != null)

@@ -8,7 +8,7 @@ namespace Welririx.Core
 
         public static string GetMimeType(string extension)
         {
-            throw new NotSupportedException("Grid export: issue 4");
+            return extension.TrimStart('.').ToLowerInvariant() == "csv" ? "text/csv" : "application/octet-stream";
         }
     }
 }

@@ -1654,7 +1654,7 @@ namespace Welririx.UI.Web.Controls
             string state = xreq.ReadInnerXml();
             GridState gs = new GridState(state, this);
 
-            res = ExportGridData(gs, filename, delimiter);
+            res += ExportGridData(gs, filename, delimiter);
 
             // This is just to poke it to reset.  This means if you mess it up, you can't export it again...unless you refresh this.
             res += gs.Refresh(true);
