@@ -8,7 +8,6 @@ namespace Welririx.Core.Data
     public class CDBProvider
     {
         private readonly string m_ConnectionString;
-        private SqliteConnection m_Connection;
 
         public CDBProvider(string name, string databaseFile)
         {
@@ -20,59 +19,47 @@ namespace Welririx.Core.Data
         public string Name { get; private set; }
         public string DatabaseFile { get; private set; }
 
-        private SqliteConnection Connection
+        private static SqliteCommand CreateCommand(SqliteConnection connection, string sql, object[] args)
         {
-            get
-            {
-                if (m_Connection == null)
-                {
-                    m_Connection = new SqliteConnection(m_ConnectionString);
-                    m_Connection.Open();
-                }
-                return m_Connection;
-            }
-        }
-
-        private SqliteCommand CreateCommand(string sql, object[] args)
-        {
-            var cmd = Connection.CreateCommand();
+            var cmd = connection.CreateCommand();
             cmd.CommandText = sql;
             for (int i = 0; i < args.Length; i++)
                 cmd.Parameters.AddWithValue("@p" + i, args[i]);
             return cmd;
         }
 
+        /// <summary>Each statement runs on a connection of its own, closed after it.</summary>
+        private SqliteConnection Open()
+        {
+            var connection = new SqliteConnection(m_ConnectionString);
+            connection.Open();
+            return connection;
+        }
+
         /// <summary>Runs a statement whose values are given as @p0, @p1, ...</summary>
         public int Execute(string sql, params object[] args)
         {
-            lock (this)
-                using (var cmd = CreateCommand(sql, args))
-                    return cmd.ExecuteNonQuery();
+            using (var connection = Open())
+            using (var cmd = CreateCommand(connection, sql, args))
+                return cmd.ExecuteNonQuery();
         }
 
         /// <summary>Runs a query whose values are given as @p0, @p1, ...</summary>
         public DataTable Query(string sql, params object[] args)
         {
-            lock (this)
-                using (var cmd = CreateCommand(sql, args))
-                using (var reader = cmd.ExecuteReader())
-                {
-                    var table = new DataTable();
-                    table.Load(reader);
-                    return table;
-                }
+            using (var connection = Open())
+            using (var cmd = CreateCommand(connection, sql, args))
+            using (var reader = cmd.ExecuteReader())
+            {
+                var table = new DataTable();
+                table.Load(reader);
+                return table;
+            }
         }
 
+        /// <summary>Nothing stays open between statements, so there is no connection left to close.</summary>
         public Result CloseConnection()
         {
-            lock (this)
-            {
-                if (m_Connection != null)
-                {
-                    m_Connection.Dispose();
-                    m_Connection = null;
-                }
-            }
             return Result.Success;
         }
     }
