@@ -46,7 +46,7 @@ namespace Welririx.Core.AccessControl
             UserName = (string)row["UserName"];
             m_PasswordHash = (string)row["PasswordHash"];
             m_WindowsName = row["WindowsName"] as string;
-            Preferences = new UserPreferences(this)
+            Preferences = new UserPreferences()
             {
                 Theme = row["Theme"] as string,
                 OpenNewWindows = Convert.ToInt64(row["OpenNewWindows"]) != 0

@@ -12,12 +12,10 @@ namespace Welririx.Core.Data
         public CDBProvider(string name, string databaseFile)
         {
             Name = name;
-            DatabaseFile = databaseFile;
             m_ConnectionString = "Data Source=" + databaseFile + ";Version=3;FailIfMissing=True";
         }
 
         public string Name { get; private set; }
-        public string DatabaseFile { get; private set; }
 
         private static SqliteCommand CreateCommand(SqliteConnection connection, string sql, object[] args)
         {

@@ -1,17 +1,8 @@
-using Welririx.Core.AccessControl;
-
 namespace Welririx.Core.Prefs
 {
     /// <summary>The user's ease-of-use settings, from the Users table.</summary>
     public class UserPreferences
     {
-        private readonly IAccessUser m_User;
-
-        public UserPreferences(IAccessUser user)
-        {
-            m_User = user;
-        }
-
         public bool DisableTooltips { get; set; }
         public bool HeaderHidden { get; set; }
         public bool MenuCollapse { get; set; }
