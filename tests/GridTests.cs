@@ -23,7 +23,7 @@ namespace Tests
 
         private static string Ask(string name, string body, string attrs = "")
         {
-            var a = m_Site.CBlock("<REQUEST><" + name + " vid='v1' apid='' monk=''" + attrs + ">" + body + "</" + name + "></REQUEST>"); System.IO.File.AppendAllText("/tmp/g4dump.txt", a + "\n=====\n"); return a;
+            return m_Site.CBlock("<REQUEST><" + name + " vid='v1' apid='' monk=''" + attrs + ">" + body + "</" + name + "></REQUEST>");
         }
 
         [Fact]

@@ -20,9 +20,5 @@ namespace Welririx.Core
 
     public class JSONArray : List<object>
     {
-        public override string ToString()
-        {
-            return new JavaScriptSerializer().Serialize(this);
-        }
     }
 }

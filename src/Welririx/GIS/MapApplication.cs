@@ -12,11 +12,8 @@ namespace Welririx.GIS
     /// <summary>Places components on the map by the coordinates their datasets (MapDrawerDatasets configuration) name.</summary>
     public class MapApplication
     {
-        private readonly IAccessUser m_User;
-
         public MapApplication(IAccessUser user)
         {
-            m_User = user;
         }
 
         public static IComponent CreateComponent(string moniker, IAccessUser user)

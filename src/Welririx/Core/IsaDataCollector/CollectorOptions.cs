@@ -13,11 +13,9 @@ namespace Welririx.Core.IsaDataCollector
         {
             ProductName = productName;
             AppFunction = appFunction;
-            Type = type;
         }
 
         public string ProductName { get; private set; }
         public string AppFunction { get; private set; }
-        public CollectorType Type { get; private set; }
     }
 }

@@ -40,10 +40,6 @@ namespace Welririx.ServerControls.Ajax
             get { return m_Context.Session[SessionConstants.CurrentUser] as IAccessUser; }
         }
 
-        public string DataValues { get; set; }
-
-        public string ViewId { get; set; }
-
         public Result AddCommand(Command cmd)
         {
             var dependant = cmd as IPageDependantCommand;

@@ -8,8 +8,6 @@ namespace Welririx.UI.Web.Controls
     public interface IWelririxPage
     {
         IAccessUser CurrentUser { get; }
-        string DataValues { get; set; }
-        string ViewId { get; set; }
         Result AddCommand(Command cmd);
         HttpContext GetContext();
     }

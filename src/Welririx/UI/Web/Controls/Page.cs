@@ -27,10 +27,6 @@ namespace Welririx.UI.Web.Controls
         [Browsable(false)]
         public string BasePath { get { return UserSessionDefaultPath(Session, Context); } }
 
-        public string DataValues { get; set; }
-
-        public string ViewId { get; set; }
-
         public HttpContext GetContext()
         {
             return Context;

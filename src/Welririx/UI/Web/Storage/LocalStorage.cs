@@ -11,8 +11,6 @@ namespace Welririx.UI.Web.Storage
 
         public static LocalStorage Storage { get { return s_Storage; } }
 
-        public bool IsStarted { get; private set; }
-
         private static Hashtable Values
         {
             get
@@ -24,8 +22,8 @@ namespace Welririx.UI.Web.Storage
             }
         }
 
-        public void ApplicationStart() { IsStarted = true; }
-        public void ApplicationEnd() { IsStarted = false; }
+        public void ApplicationStart() { }
+        public void ApplicationEnd() { }
         public void RequestStart() { Values.Clear(); }
         public void RequestEnd() { if (HttpContext.Current != null) HttpContext.Current.Items.Remove(ContextKey); }
 
