@@ -123,7 +123,12 @@ namespace Tests
             Site.WithSettings(c => c, w => w.Replace("timeout=\"20\"", "timeout=\"1\""), () =>
             {
                 var site = LoggedIn("cb-inactive");
-                Assert.Contains("cblock.showMessageBox(\"Question\", \"Inactivity\"", site.CBlock("<PING apid='Welririx.Login.LoginApplet:0' monk='m'/>"));
+                string question = site.CBlock("<PING apid='Welririx.Login.LoginApplet:0' monk='m'/>");
+                Assert.Contains("cblock.showMessageBox(\"Question\", \"Inactivity\"", question);
+                string answer = site.CBlock(Site.Event("Welririx.Login.InactivityMessageApplet", "StayActive", "",
+                    System.Text.RegularExpressions.Regex.Match(question, "InactivityMessageApplet:[0-9a-f]+").Value));
+                Assert.DoesNotContain("showErrorMessage", answer);
+                Assert.Contains("cblock.finish()", answer);
             });
         }
 

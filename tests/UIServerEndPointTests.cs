@@ -35,6 +35,13 @@ namespace Tests
         }
 
         [Fact]
+        public void An_array_argument_becomes_the_parameter_s_array()
+        {
+            Assert.Contains("cblock.navigateView(\\\"/Home.aspx?dashboardId=32\\\"", Call(LoggedIn("uisep_array"), "ProcessRequest",
+                "{\"Moniker\":\"Welririx.Home.HomePageApplet\",\"Method\":\"LaunchPage\",\"Arguments\":[\"x\",\"Home\",[\"32\"]]}"));
+        }
+
+        [Fact]
         public void Unknown_applet_or_method_comes_back_as_an_error()
         {
             var site = LoggedIn("uisep_unknown");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
@@ -21,24 +22,18 @@ namespace Welririx.UI.Web.Controls
         public VisualContext(string source, IWelririxPage page, Applet parent, string appletId, string moniker,
             string dataSet = null, string bases = null, string viewId = null)
         {
-            Source = source;
             Page = page;
-            Parent = parent;
             AppletId = appletId;
             Moniker = new Moniker(moniker);
             DataSet = dataSet;
-            Bases = bases;
             ViewID = viewId;
             SourceViewID = viewId;
         }
 
-        public string Source { get; private set; }
         public IWelririxPage Page { get; private set; }
-        public Applet Parent { get; private set; }
         public string AppletId { get; private set; }
         public Moniker Moniker { get; private set; }
         public string DataSet { get; private set; }
-        public string Bases { get; private set; }
         public string ViewID { get; set; }
         public string SourceViewID { get; private set; }
     }
@@ -165,6 +160,14 @@ namespace Welririx.UI.Web.Controls
                     values[i] = pars[i].HasDefaultValue ? pars[i].DefaultValue : null;
                 else if (args[i] == null || type.IsInstanceOfType(args[i]))
                     values[i] = args[i];
+                else if (type.IsArray && args[i] is ICollection)
+                {
+                    object[] items = ((ICollection)args[i]).Cast<object>().ToArray();
+                    Array array = Array.CreateInstance(type.GetElementType(), items.Length);
+                    for (int j = 0; j < items.Length; j++)
+                        array.SetValue(Convert.ChangeType(items[j], type.GetElementType()), j);
+                    values[i] = array;
+                }
                 else
                     values[i] = Convert.ChangeType(args[i], type);
             }
