@@ -53,6 +53,9 @@ namespace Tests
             var mail = Directory.GetFiles(Path.Combine(Site.WebRoot, "App_Data/Mail"), "*.eml").Select(File.ReadAllText).Single(m => m.Contains("To: " + to));
             foreach (var part in new[] { "Subject: Problem 5", "my comments", "the detail", "filename=" + fnam })
                 Assert.Contains(part, mail);
+
+            Assert.Contains("Error report x5.aspx is not in App_Data/Reports", LoggedIn("lee5").CBlock("<LEE desc='d' fnam='x5.aspx' path='/'/>"));
+            Assert.Contains("Error report /web.config is not in App_Data/Reports", new Site().CBlock("<SEM to='" + to + "' file='/web.config'/>"));
         }
 
         private static string MakeTicket(string text)

@@ -74,6 +74,7 @@ namespace Tests
             var anonymous = new Site();
             Assert.Contains("navigateView(\"/Login.aspx\"", anonymous.CBlock("<PING apid='a' monk='m' active='true'/>"));
             Assert.Contains("navigateView(\"/Login.aspx\"", anonymous.CBlock(Site.Event("Welririx.Home.HomePageApplet", "DefaultLogOff")));
+            Assert.Contains("navigateView(\"/Login.aspx\"", anonymous.CBlock(Site.Event("Welririx.Home.HomePageApplet", "InitView"), "?forceLogin=1"));
         }
 
         [Fact]

@@ -901,7 +901,7 @@ namespace Welririx.UI.Web.Controls
 								string msgto = xreq.GetAttribute("to");
 								string title = xreq.GetAttribute("title");
 								string detail = xreq.GetAttribute("detail");
-								string file = Server.MapPath(xreq.GetAttribute("file"));
+								string file = MapReportPath(xreq.GetAttribute("file"));
 								string comments = xreq.GetAttribute("comments");
 								res = VisualApplet.SendErrorMessage(msgto, title, detail, file, comments);
 								if (res.IsSuccess)
@@ -1157,7 +1157,7 @@ namespace Welririx.UI.Web.Controls
 					valid = true;
 			}
 
-			if (Request.QueryString["forceLogin"] != null)
+			if (Request.QueryString["forceLogin"] != null && ClientData.Length == 0)
 				valid = true;
             
             if (!valid && this.Page.Session[SessionConstants.CurrentUser] != null)
@@ -1421,7 +1421,7 @@ namespace Welririx.UI.Web.Controls
 					}
 					else
 						gs.GridCommand.PerformSort = true;
-					res = gs.Refresh(true);
+					res += gs.Refresh(true);
 				}
 				else
 					res = new Result(ApplicationError.CLIENT_MISSING_ARG, ResultSeverity.Error, "Could not retrieve grid state from client " + state);
@@ -1504,6 +1504,18 @@ namespace Welririx.UI.Web.Controls
 			return Result.Success;
 		}
 
+		/// <summary>
+		/// Maps the virtual path of an error report that the client names; a report lies in App_Data/Reports.
+		/// </summary>
+		private string MapReportPath(string virtualPath)
+		{
+			string folder = Path.Combine(ServerApplication.Path, "App_Data", "Reports") + Path.DirectorySeparatorChar;
+			string file = Path.GetFullPath(Server.MapPath(virtualPath));
+			if (!file.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+				throw new ApplicationException(string.Format("Error report {0} is not in App_Data/Reports", virtualPath));
+			return file;
+		}
+
 		private Result SaveErrorMessage(XmlTextReader xreq)
 		{
 			var res = Result.Success;
@@ -1516,7 +1528,7 @@ namespace Welririx.UI.Web.Controls
 				string fnam = xreq.GetAttribute("fnam");
 				string path = xreq.GetAttribute("path");
 
-				string fname = Context.Server.MapPath(path.Substring(1) + fnam);
+				string fname = MapReportPath(path.Substring(1) + fnam);
 				sw = new StreamWriter(fname, true, Encoding.Unicode);
 				var tw = new HtmlTextWriter(sw, " ");
 				tw.WriteFullBeginTag("HTML");
