@@ -40,8 +40,13 @@ namespace Tests
             Assert.Equal(Color.Red.ToArgb(), im.GetPixel(3, 2).ToArgb());
         }
 
+        private static string ImageFile()
+        {
+            return Path.Combine(Site.WebRoot, "App_Data/Images", Guid.NewGuid() + ".png");
+        }
+
         [Fact]
-        public void Image_by_url_is_sent_back()
+        public void Image_by_url_of_an_image_source_is_sent_back()
         {
             var png = Png();
             var tcp = new TcpListener(IPAddress.Loopback, 0);
@@ -59,21 +64,28 @@ namespace Tests
                 ctx.Response.Close();
             });
             string log;
-            var body = Request("http://127.0.0.1:" + port + "/x.png", out log);
+            Site.WithSettings(c => c.Replace("imageSources=\"", "imageSources=\"http://127.0.0.1:" + port + "/;"), w => w, () =>
+            {
+                AssertIsPng(Request("http://127.0.0.1:" + port + "/x.png", out log));
+                Assert.Empty(Request("http://127.0.0.1:1/x.png", out log));
+                Assert.Contains("Requested image \"http://127.0.0.1:1/x.png\" is not in an image source.", log);
+            });
             http.Stop();
-            AssertIsPng(body);
         }
 
         [Fact]
-        public void Local_file_is_sent_back_and_a_missing_one_is_logged()
+        public void Local_file_in_an_image_source_is_sent_back_and_a_missing_one_is_logged()
         {
-            var file = Path.GetTempFileName();
+            var file = ImageFile();
             File.WriteAllBytes(file, Png());
             string log;
             AssertIsPng(Request(file, out log));
 
             Assert.Empty(Request(file + ".none", out log));
             Assert.Contains("Requested image \"" + file + ".none\" was not found.", log);
+            File.Copy(file, file = Path.GetTempFileName(), true);
+            Assert.Empty(Request(file, out log));
+            Assert.Contains("is not in an image source.", log);
         }
 
         [Fact]
@@ -87,7 +99,7 @@ namespace Tests
         [Fact]
         public void Content_that_is_no_image_gives_the_error_image_and_is_logged()
         {
-            var file = Path.GetTempFileName();
+            var file = ImageFile();
             File.WriteAllText(file, "not an image");
             string log;
             var im = new Bitmap(new MemoryStream(Request(file, out log)));

@@ -21,6 +21,7 @@ namespace Welririx.Core.UI.Web
         ///
         /// Images on a network share are read while impersonating the configured network access user,
         /// so the user does not need access to the share himself.
+        /// Only images in the folders, or under the URLs, that the imageSources setting lists are read.
         /// </summary>
         /// <param name="map">Image Map.</param>
         /// <param name="im">Image.</param>
@@ -40,27 +41,33 @@ namespace Welririx.Core.UI.Web
                 {
                     if (path.IndexOf("http") >= 0 || path.IndexOf("//") >= 0)
                     {
-                        WebRequest webReq = WebRequest.Create(path);
-
-                        WebResponse webResp = webReq.GetResponse();
-
-                        Stream respStream = webResp.GetResponseStream();
-
-                        BinaryReader br = new BinaryReader(respStream);
-
-                        MemoryStream mem = new MemoryStream();
-
-                        byte[] buf = new byte[1024];
-                        int ret = br.Read(buf, 0, 1024);
-
-                        while (ret > 0)
+                        if (!IsImageSource(path, true))
+                            ServerApplication.LogEntry("NetworkImageRequest:Generate()", ResultSeverity.Error, 0, "Requested image \"" + path + "\" is not in an image source.");
+                        else
                         {
-                            mem.Write(buf, 0, ret);
+                            WebRequest webReq = WebRequest.Create(path);
 
-                            ret = br.Read(buf, 0, 1024);
+                            using (WebResponse webResp = webReq.GetResponse())
+                            {
+                                Stream respStream = webResp.GetResponseStream();
+
+                                BinaryReader br = new BinaryReader(respStream);
+
+                                MemoryStream mem = new MemoryStream();
+
+                                byte[] buf = new byte[1024];
+                                int ret = br.Read(buf, 0, 1024);
+
+                                while (ret > 0)
+                                {
+                                    mem.Write(buf, 0, ret);
+
+                                    ret = br.Read(buf, 0, 1024);
+                                }
+
+                                im = new System.Drawing.Bitmap(mem);
+                            }
                         }
-
-                        im = new System.Drawing.Bitmap(mem);
                     }
                     else
                     {
@@ -82,11 +89,18 @@ namespace Welririx.Core.UI.Web
                         // if impersonation succeeds then return the image
                         if (result.IsSuccess)
                         {
-                            if (File.Exists(path))
+                            if (!IsImageSource(path, false))
                             {
-                                FileStream fis = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-
-                                im = new System.Drawing.Bitmap(fis);
+                                ServerApplication.LogEntry("NetworkImageRequest:Generate()", ResultSeverity.Error, 0, "Requested image \"" + path + "\" is not in an image source.");
+                            }
+                            else if (File.Exists(path))
+                            {
+                                using (FileStream fis = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+                                {
+                                    MemoryStream mem = new MemoryStream();
+                                    fis.CopyTo(mem);
+                                    im = new System.Drawing.Bitmap(mem);
+                                }
                             }
                             else
                             {
@@ -118,6 +132,24 @@ namespace Welririx.Core.UI.Web
                 GenerateErrorImage( out map, out im, ex);
                 ServerApplication.LogEntry("NetworkImageRequest:Generate()", ResultSeverity.Critical, 0, "path=" + path.ToString() + " " + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Whether the URL starts with one of the URLs, or the file lies in one of the folders (relative to the web root),
+        /// that the imageSources setting lists, separated by semicolons.
+        /// </summary>
+        private static bool IsImageSource(string path, bool isUrl)
+        {
+            string full = isUrl ? new Uri(path).AbsoluteUri : Path.GetFullPath(path);
+            foreach (string source in ServerApplication.SysConfig.ImageSources.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (source.Contains("://") != isUrl)
+                    continue;
+                string root = (isUrl ? new Uri(source).AbsoluteUri : Path.GetFullPath(Path.Combine(ServerApplication.Path, source))).TrimEnd('/', Path.DirectorySeparatorChar);
+                if (full.StartsWith(root + (isUrl ? '/' : Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
         }
     }
 }

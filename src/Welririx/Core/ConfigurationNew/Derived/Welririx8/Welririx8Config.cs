@@ -34,6 +34,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         public string NetworkAccessDomain { get { return Sys.NetworkAccessDomain; } }
         public string NetworkAccessUser { get { return Sys.NetworkAccessUser; } }
         public string NetworkAccessPassword { get { return Sys.NetworkAccessPassword; } }
+        public string ImageSources { get { return Sys.ImageSources; } }
         public CultureInfo Culture { get { return CultureInfo.GetCultureInfo(Sys.Culture); } }
 
         public List<string> GetProviderNames()
@@ -73,6 +74,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
         [XmlAttribute("networkAccessDomain")] public string NetworkAccessDomain = "";
         [XmlAttribute("networkAccessUser")] public string NetworkAccessUser = "";
         [XmlAttribute("networkAccessPassword")] public string NetworkAccessPassword = "";
+        [XmlAttribute("imageSources")] public string ImageSources = "";
     }
 
     public class CultureInfoElement
