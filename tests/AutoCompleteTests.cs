@@ -76,12 +76,30 @@ namespace Tests
         }
 
         [Fact]
+        public void Users_of_two_providers_each_search_their_provider_s_index()
+        {
+            var dir = TempSite("<Monikers><Moniker name='" + Monk + "' table='AccessItems' key='AccessId'/></Monikers><AutoComplete>"
+                + "<IndexNode moniker='" + Monk + "' fields='Description'/></AutoComplete><Providers><Provider name='A' database='A.db'/><Provider name='B' database='B.db'/></Providers>");
+            foreach (var name in new[] { "A", "B" })
+            {
+                Mono.Data.Sqlite.SqliteConnection.CreateFile(Path.Combine(dir, name + ".db"));
+                var user = new AccessUser(new Welririx.Core.Data.CDBProvider(name, Path.Combine(dir, name + ".db")));
+                user.UsersDefaultProvider.Execute("CREATE TABLE AccessItems (AccessId, Description)");
+                user.UsersDefaultProvider.Execute("INSERT INTO AccessItems VALUES (1, @p0)", "Numbat " + name);
+                new Welririx8ConfigManager(Path.Combine(dir, name), (AutoCompleteConfig)ServerApplication.ConfigContext.GetConfig("AUTOCOMPLETE"), user).CreateIndexManager(Monk).Create();
+                Welririx.Core.Security.UserSecurityService.EnterUserSecurityContext(user);
+                var found = new AutoCompleteService().Search("{}", new SearchCriteria { Moniker = Monk, Property = "Description", Text = "numbat" });
+                Assert.Equal("Numbat " + name, found.Single().Fields["Description"]);
+            }
+            Welririx.Core.Security.UserSecurityService.ExitUserSecurityContext();
+        }
+
+        [Fact]
         public void A_failure_to_build_the_service_is_logged_and_rethrown()
         {
             // Two providers and no logged-in user: the user's provider can't be named.
             var dir = TempSite("<Providers><Provider name='A' database='a.db'/><Provider name='B' database='b.db'/></Providers>");
-            var e = Assert.Throws<TypeInitializationException>(() => new AutoCompleteService());
-            Assert.IsType<NullReferenceException>(e.InnerException);
+            Assert.Throws<NullReferenceException>(() => new AutoCompleteService());
             Assert.Contains("\tAutoComplete\t", File.ReadAllText(Path.Combine(dir, "app.log")));
         }
     }

@@ -22,9 +22,11 @@ namespace NextGen
     [ToolboxItem(false)]
     public class AutoCompleteService : WebService
     {
-        private static readonly SearchService _service;
+        // one search service for each provider's path: the indices of a provider's data
+        private static readonly Dictionary<string, SearchService> _services = new Dictionary<string, SearchService>();
+        private readonly SearchService _service;
 
-        static AutoCompleteService()
+        public AutoCompleteService()
         {
             try
             {
@@ -38,26 +40,32 @@ namespace NextGen
                 {
                     path = Path.Combine(ServerApplication.Path, user.ProviderName);
                 }
-                IConfigManager configService = new Welririx8ConfigManager(path, config, user);
-
-                // create the search service
-                if (ServerApplication.SysConfig.RuntimeMode == Welririx8Config.RuntimeModes.Release)
+                lock (_services)
                 {
-                    // preload all configured indices
-                    var indices = configService.GetEnabledIndexNodes();
+                    if (_services.TryGetValue(path, out _service))
+                        return;
+                    IConfigManager configService = new Welririx8ConfigManager(path, config, user);
 
-                    _service = new SearchService(configService, indices, configService.GetBehavior());
-                }
-                else
-                {
-                    var manager = configService.CreateIndexManager("Welririx.Core.AccessItem");
-                    if(!manager.Exists())
+                    // create the search service
+                    if (ServerApplication.SysConfig.RuntimeMode == Welririx8Config.RuntimeModes.Release)
                     {
-                        //Create if the index does not exist
-                        manager.Create();
+                        // preload all configured indices
+                        var indices = configService.GetEnabledIndexNodes();
+
+                        _service = new SearchService(configService, indices, configService.GetBehavior());
                     }
-                    // just do Lucene database search
-                    _service = new SearchService(configService, null, IndexBehavior.Lucene);
+                    else
+                    {
+                        var manager = configService.CreateIndexManager("Welririx.Core.AccessItem");
+                        if(!manager.Exists())
+                        {
+                            //Create if the index does not exist
+                            manager.Create();
+                        }
+                        // just do Lucene database search
+                        _service = new SearchService(configService, null, IndexBehavior.Lucene);
+                    }
+                    _services[path] = _service;
                 }
             }
             catch (System.Exception e)
