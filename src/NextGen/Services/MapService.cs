@@ -281,6 +281,10 @@ namespace NextGen.Services
             if (!UserSecurityService.IsCurrentUserAvailable) 
             {   
                 var user = context.Session[SessionConstants.CurrentUser] as IAccessUser;
+                if (user == null)
+                {
+                    throw new ApplicationException("User must be logged in");
+                }
                 var windowsIdentity = WindowsIdentity.GetCurrent();
                 bool result;
 
