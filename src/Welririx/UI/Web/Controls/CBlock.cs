@@ -256,7 +256,7 @@ namespace Welririx.UI.Web.Controls
 					CurrentUser.Logout(Identity.CurrentUser, Session.SessionID, true);
 					Session.Clear();
 
-					ServerApplication.LogEntry(this.GetType().BaseType.Name, ResultSeverity.Error, 476, string.Format("Return to Login - Session is invalid"));
+					ServerApplication.LogEntry(this.GetType().BaseType.Name, ResultSeverity.Error, 476, "Return to Login - Session is invalid");
 					VisualApplet.CallEventProc(null, "Welririx.Login.LoginApplet", "InitView", null, null, this, null, userName, windowsUser);
 					return;
 				}
@@ -533,31 +533,31 @@ namespace Welririx.UI.Web.Controls
             bool continueRequest = true;
 			try
 			{
-                PingTracker _tracker = new PingTracker(req, this.Page.Session, m_PingInterval);
-                if (_tracker.IsValidRequest)
+                PingTracker tracker = new PingTracker(req, this.Page.Session, m_PingInterval);
+                if (tracker.IsValidRequest)
                 {
                     //Keep the last request time current for applets that should not prompt for inactivity
-                    if (!_tracker.AppletAllowsInactivityPrompts())
+                    if (!tracker.AppletAllowsInactivityPrompts())
                         Page.Session[SessionConstants.LastRequestDateTime] = DateTime.Now;
 
-                    if (Session.IsNewSession || _tracker.ForceLogout)
+                    if (Session.IsNewSession || tracker.ForceLogout)
                     {
-                        res += InactivityLogout(_tracker.AppletMoniker, _tracker.AppletIdentifier);
+                        res += InactivityLogout(tracker.AppletMoniker, tracker.AppletIdentifier);
                         continueRequest = false;
                     }
-                    else if (!_tracker.SameAppletAsLastRequest)
+                    else if (!tracker.SameAppletAsLastRequest)
                     {
                         //This is the ping for an applet who is not the currently active applet.
                         //so we need to determine if it's worth checking and prompting the user.
-                        if (_tracker.SameAppletAsLastPing && _tracker.CheckPingRequestForNonActiveApplet())
+                        if (tracker.SameAppletAsLastPing && tracker.CheckPingRequestForNonActiveApplet())
                         {
-                            res += CheckInactivity(_tracker, out continueRequest);
+                            res += CheckInactivity(tracker, out continueRequest);
                         }
                     }
                     else
                     {
                         //Send the next message based on the inactiveness of the page
-                        res = CheckInactivity(_tracker, out continueRequest);
+                        res = CheckInactivity(tracker, out continueRequest);
                     }
 
                     //Update the signoff while the user is still active.
@@ -667,13 +667,13 @@ namespace Welririx.UI.Web.Controls
             }
         }
 
-        private Result CheckInactivity(PingTracker _tracker, out bool isActive)
+        private Result CheckInactivity(PingTracker tracker, out bool isActive)
         {
             Result res = Result.Success;
             isActive = true;
 
             // Are we close to the session timeout?
-            if (_tracker.ShouldPromptForLogout())
+            if (tracker.ShouldPromptForLogout())
             {
                 // Ask if client wants to keep the session alive
                 isActive = false;
@@ -681,10 +681,10 @@ namespace Welririx.UI.Web.Controls
                 res += VisualApplet.CallEventProc(null, "Welririx.Login.InactivityMessageApplet", "InitView"
                                                     , null, null, this, null); 
             }
-            else if (_tracker.MinutesSinceLastRequest >= Session.Timeout)
+            else if (tracker.MinutesSinceLastRequest >= Session.Timeout)
             {
                 isActive = false;
-                res += InactivityLogout(_tracker.AppletMoniker, _tracker.AppletIdentifier);
+                res += InactivityLogout(tracker.AppletMoniker, tracker.AppletIdentifier);
             }
 
             return res;
@@ -714,15 +714,15 @@ namespace Welririx.UI.Web.Controls
             return res;
         }
 
-        private string RemovePasswordClientData(string ClientData)
+        private string RemovePasswordClientData(string clientData)
         {
             //If the password field is part of the data, it must be removed before logging
-            string logData = ClientData;
+            string logData = clientData;
             try
             {
                 XmlDocument temp = new XmlDocument();
                 temp.XmlResolver = null;
-                temp.InnerXml = ClientData;
+                temp.InnerXml = clientData;
                 XmlNode passwordNode = temp.SelectSingleNode("//ITEM[@name='PasswordField']");
                 if (passwordNode != null)
                 {
@@ -857,15 +857,15 @@ namespace Welririx.UI.Web.Controls
 					}
 					else
 					{
-						string ApID = xreq.GetAttribute("apid");
+						string apid = xreq.GetAttribute("apid");
 						string currentActivity = xreq.GetAttribute("active");
 						if (currentActivity != null && currentActivity.ToUpper() == Boolean.TrueString.ToUpper())
 						{
-							this.Page.Session[SessionConstants.LastRequestWindowID] = ApID;
+							this.Page.Session[SessionConstants.LastRequestWindowID] = apid;
 							this.Page.Session[SessionConstants.LastRequestDateTime] = DateTime.Now;
 						}
 						else
-							this.Page.Session[SessionConstants.LastPingWindowID] = ApID;
+							this.Page.Session[SessionConstants.LastPingWindowID] = apid;
 					}
 
 
@@ -1201,7 +1201,7 @@ namespace Welririx.UI.Web.Controls
 								Welririx.Core.Data.CDBProvider prov = null;
 								res = ServerApplication.GetProvider(ticket.ProviderName, ref prov);
 								if (res.IsSuccess)
-									res = (Result)ServerApplication.NewUserComponent(prov, ref u);
+									res = ServerApplication.NewUserComponent(prov, ref u);
 								if (res.IsSuccess && u != null)
 								{
 									u.UserName = ticket.User;
@@ -1333,7 +1333,7 @@ namespace Welririx.UI.Web.Controls
 					throw new ArgumentException("Association could not be found for the supplied moniker");
 				}
 				var user = Session[SessionConstants.CurrentUser];
-				var component = (Welririx.Core.Business.IComponent) ServerApplication.NewComponent("Welririx." + monk.Family.FamilyName + "." + monk.SimpleMoniker, (IAccessUser) user);
+				var component = ServerApplication.NewComponent("Welririx." + monk.Family.FamilyName + "." + monk.SimpleMoniker, (IAccessUser) user);
 				component.LoadWithPartialID(s).Assert("Unable to load the component by identifier");
 				key = component.PrimaryKey;
 			}
