@@ -32,17 +32,17 @@ namespace NextGen
             else
             {
                 debugTxt = "Providers:";
-                bool empty = false;
+                bool hasProviders = false;
                 foreach (var provider in providers.Providers)
                 {
-                    if (empty)
+                    if (hasProviders)
                     {
                         debugTxt += ", ";
                     }
-                    empty = true;
+                    hasProviders = true;
                     debugTxt += string.Format("<br />&nbsp;&nbsp; {0}", provider.Name);
                 }
-                if (!empty)
+                if (!hasProviders)
                 {
                     debugTxt = "No Providers Defined.";
                 }

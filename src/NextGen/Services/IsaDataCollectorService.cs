@@ -29,8 +29,8 @@ namespace NextGen.Services
                 }
                 
                 ServerApplication.LogEntry("WebServices.IsaDataCollectorService", ResultSeverity.Verbose, -1L, " Entered WebMethod GetApplicationCollectorInfo");
-                CollectorOptions Options = new CollectorOptions(productName, appFunction, CollectorType.XSD); 
-                Welririx.Core.IsaDataCollector.IsaDataCollector isaCollector = new Welririx.Core.IsaDataCollector.IsaDataCollector(Options);
+                CollectorOptions options = new CollectorOptions(productName, appFunction, CollectorType.XSD); 
+                Welririx.Core.IsaDataCollector.IsaDataCollector isaCollector = new Welririx.Core.IsaDataCollector.IsaDataCollector(options);
                 collectorProduct = isaCollector.GetProduct();
             }
             catch (Exception ex)

@@ -56,13 +56,13 @@ namespace Welririx.Core.UI.Web
                                 MemoryStream mem = new MemoryStream();
 
                                 byte[] buf = new byte[1024];
-                                int ret = br.Read(buf, 0, 1024);
+                                int ret = br.Read(buf, 0, buf.Length);
 
                                 while (ret > 0)
                                 {
                                     mem.Write(buf, 0, ret);
 
-                                    ret = br.Read(buf, 0, 1024);
+                                    ret = br.Read(buf, 0, buf.Length);
                                 }
 
                                 im = new System.Drawing.Bitmap(mem);
@@ -130,7 +130,7 @@ namespace Welririx.Core.UI.Web
                 if (impLoggedOn == true)
                     Impersonation.RevertBackToSelf();
                 GenerateErrorImage( out map, out im, ex);
-                ServerApplication.LogEntry("NetworkImageRequest:Generate()", ResultSeverity.Critical, 0, "path=" + path.ToString() + " " + ex.Message);
+                ServerApplication.LogEntry("NetworkImageRequest:Generate()", ResultSeverity.Critical, 0, "path=" + path + " " + ex.Message);
             }
         }
 
